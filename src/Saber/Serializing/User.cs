@@ -25,8 +25,8 @@ namespace SaberFactory.Saber.Serializing {
         public static User RequestUserPermissions() {
             string userId = GetUserInfo.GetUserID().ToString();
 
-            if (API.RequestURL("getUserPermissions.php?user=" + userId, out string response)) {
-                Plugin.dd.Debug(response);
+            if (ApiHelper.FetchApiData("getUserPermissions.php?user=" + userId, out string response)) {
+                Plugin.log.Debug(response);
 
                 User remote = JsonConvert.DeserializeObject<User>(response);
                 // Not part of the JSON; set after deserializing.

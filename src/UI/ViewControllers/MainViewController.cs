@@ -212,7 +212,7 @@ namespace SaberFactory.UI.ViewControllers
                 var version = release.GetVersion();
                 // The strict ">" range means only a newer version qualifies: installed 2.3.0 with
                 // latest 2.3.1 shows the hint, while 2.3.0 does not.
-                SemVer.Range range = new SemVer.Range($">{Plugin.Info.Version}", false);
+                SemanticVersioning.Range range = new SemanticVersioning.Range($">{Plugin.Info.Version}", false);
 
                 if ((range).IsSatisfied(version))
                 {

@@ -23,10 +23,10 @@ namespace SaberFactory.UI.ViewControllers {
         [UIAction("refresh-visuals")]
         public void Refresh(bool selected, bool highlighted) {
             HoveredBackground.texture = null;
-            HoveredBackground.color = MainViewController.ListCellColor;
+            HoveredBackground.color = UIConstants.ListCellColor;
             
             SelectedBackground.texture = null;
-            SelectedBackground.color = MainViewController.ListCellColor;
+            SelectedBackground.color = UIConstants.ListCellColor;
             
         }
     }
