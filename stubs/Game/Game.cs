@@ -124,7 +124,7 @@ namespace Game
         private static IEnumerable<GameObject> ShownViews => FlowCoordinator.Presented?.ViewControllers.Select(v => v.gameObject).Where(g => g.activeSelf) ?? Enumerable.Empty<GameObject>();
 
         private static IEnumerable<GameObject> Active(GameObject gameObject) =>
-            new[] { gameObject }.Concat(gameObject.transform.children.Where(c => c.gameObject.activeSelf).SelectMany(c => Active(c.gameObject)));
+            new[] { gameObject }.Concat(gameObject.GetComponent<Button>() ? Enumerable.Empty<GameObject>() : gameObject.transform.children.Where(c => c.gameObject.activeSelf).SelectMany(c => Active(c.gameObject)));
 
         private static string Label(GameObject gameObject)
         {
@@ -166,7 +166,7 @@ namespace Game
         {
             var table = list.GetComponent<CustomListTableData>();
             if (table)
-                return table.data.Select(c => c.subtext == null ? c.text : $"{c.text} ({c.subtext})").ToList();
+                return table.data.Select(c => string.IsNullOrEmpty(c.subtext) ? c.text : $"{c.text} ({c.subtext})").ToList();
             return list.transform.children.Select(c => string.Join(" | ", Lines(c.gameObject, ""))).ToList();
         }
 
