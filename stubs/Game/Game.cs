@@ -31,7 +31,7 @@ namespace Game
             var pluginType = assembly.GetTypes().First(t => t.IsDefined(typeof(PluginAttribute)));
             _plugin = Activator.CreateInstance(pluginType, true);
             var name = assembly.GetName();
-            var metadata = new PluginMetadata { Name = name.Name, Version = new Version(name.Version.Major, name.Version.Minor, name.Version.Build) };
+            var metadata = new PluginMetadata { Version = new Version(name.Version.Major, name.Version.Minor, name.Version.Build) };
             foreach (var init in pluginType.GetMethods(AllMethods).Where(m => m.IsDefined(typeof(InitAttribute))))
                 init.Invoke(_plugin, init.GetParameters().Select(p => p.ParameterType == typeof(Logger) ? new Logger(name.Name) : (object)metadata).ToArray());
             foreach (var method in assembly.GetTypes().SelectMany(t => t.GetMethods(AllMethods)).Where(m => m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute))))

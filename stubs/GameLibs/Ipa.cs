@@ -37,7 +37,6 @@ namespace IPA.Loader
 {
     public class PluginMetadata
     {
-        public string Name;
         public Version Version;
     }
 }
@@ -54,8 +53,6 @@ namespace IPA.Logging
         }
 
         public void Debug(string message) => Console.WriteLine($"[DEBUG @ {_name}] {message}");
-
-        public void Info(string message) => Console.WriteLine($"[INFO @ {_name}] {message}");
     }
 }
 

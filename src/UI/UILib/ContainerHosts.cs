@@ -43,7 +43,6 @@ namespace SaberFactory.UI.UILib
 
         public bool PartPreviewVisible
         {
-            get => _partPreviewVisible;
             set
             {
                 _partPreviewVisible = value;
