@@ -154,8 +154,8 @@ namespace SaberFactory.Saber.Parts
     {
         private const string PartsPath = "UserData/SaberFactory";
 
-        public static List<SaberPart> Parts = new List<SaberPart>();
-        public static List<SaberHaloPart> Halos = new List<SaberHaloPart>();
+        private static List<SaberPart> Parts = new List<SaberPart>();
+        private static List<SaberHaloPart> Halos = new List<SaberHaloPart>();
         public static List<CustomSaberPart> CustomSabers = new List<CustomSaberPart>();
 
         public static void Load()
