@@ -63,10 +63,16 @@ namespace SaberFactory
                     _queued = false;
                 }
 
-                foreach (var action in _actions)
-                    action();
-
-                _actions.Clear();
+                // Cleared even when an action throws, so no action runs twice.
+                try
+                {
+                    foreach (var action in _actions)
+                        action();
+                }
+                finally
+                {
+                    _actions.Clear();
+                }
             }
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using BS_Utils.Gameplay;
 using Game;
 using SaberFactory;
@@ -26,6 +27,15 @@ namespace Tests
             Assert.True(_game.Neon.HalosAllowed);
             Assert.False(_game.Neon.MaterialAllowed);
             Assert.False(_game.Neon.TrailEditAllowed);
+
+            var runs = 0;
+            Dispatcher.RunOnMainThread(() => throw new InvalidOperationException("run " + ++runs));
+            Assert.Contains("run 1", _game.Run("show"));
+            Dispatcher.RunOnMainThread(() => { });
+            _game.Run("show");
+            Dispatcher.RunOnMainThread(() => { });
+            _game.Run("show");
+            Assert.Equal(1, runs);
         }
 
         [Fact]

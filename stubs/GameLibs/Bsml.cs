@@ -328,11 +328,13 @@ namespace BeatSaberMarkupLanguage.Components
         {
             public string text;
             public string subtext;
+            public Sprite icon;
 
             public CustomCellInfo(string text, string subtext = null, Sprite icon = null)
             {
                 this.text = text;
                 this.subtext = subtext;
+                this.icon = icon;
             }
         }
     }

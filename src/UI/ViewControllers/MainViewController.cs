@@ -233,7 +233,8 @@ namespace SaberFactory.UI.ViewControllers
 
         private void HandleCategoryButtonClick(CategoryTabButton button)
         {
-            // Leaving the trail tab restores the "part" shader and texture categories.
+            // Leaving the trail tab restores the "part" shader and texture categories, as the
+            // custom saber and settings tabs do.
             if(CurrentTab == ETabSelection.Trail)
             {
                 ShaderSettingsViewController.Instance.SelectShaderCategory("part", true);
@@ -347,6 +348,11 @@ namespace SaberFactory.UI.ViewControllers
         [UIAction("ShowCustomSabers")]
         public void ShowCustomSabers()
         {
+            if(CurrentTab == ETabSelection.Trail)
+            {
+                ShaderSettingsViewController.Instance.SelectShaderCategory("part", true);
+                ShaderSettingsViewController.Instance.ShowTextureCategory("part");
+            }
             CurrentTab = ETabSelection.CustomSabers;
             SetActiveContainerHost(PartSelectionContainerHost);
 
@@ -358,6 +364,12 @@ namespace SaberFactory.UI.ViewControllers
         [UIAction("ShowSettings")]
         public void ShowSettings()
         {
+            if(CurrentTab == ETabSelection.Trail)
+            {
+                ShaderSettingsViewController.Instance.SelectShaderCategory("part", true);
+                ShaderSettingsViewController.Instance.ShowTextureCategory("part");
+            }
+            CurrentTab = ETabSelection.Part;
             SetActiveContainerHost(SettingsContainerHost);
             UnselectAllCategoryButtons();
             CategoryTabButton.SelectNavbarButton(_navbarSettingsButton, true);

@@ -407,6 +407,8 @@ namespace SaberFactory.UI.ViewControllers
 
         private void SetupTextureList(string cat)
         {
+            foreach (var cell in _textureTable.data)
+                Destroy(cell.icon);
             _textureTable.data.Clear();
 
             _textureList = TextureDatabase.GetByCategory(cat);
