@@ -132,10 +132,6 @@ namespace UnityEngine
         }
     }
 
-    public static class Application
-    {
-    }
-
     public struct Vector2
     {
         public float x;

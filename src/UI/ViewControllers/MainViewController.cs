@@ -10,7 +10,6 @@ using System.Linq;
 using UnityEngine;
 using SaberFactory.Saber.Parts;
 using SaberFactory.APIResponses;
-using Application = UnityEngine.Application;
 using System.Diagnostics;
 using SaberFactory.Helpers;
 
@@ -142,7 +141,7 @@ namespace SaberFactory.UI.ViewControllers
         private bool _updateButtonActive = false;
 
         [UIValue("VersionHoverHint")]
-        private string _VersionHoverHint;
+        private string _versionHoverHint;
 
         #region BSML Props
 
@@ -168,20 +167,20 @@ namespace SaberFactory.UI.ViewControllers
             // SetActiveContainerHost.
             _activeContainerHost = PartSelectionContainerHost;
 
-            var buttonToSelect1 = _categoryButtons.FirstOrDefault(c => (c as CategoryTabButton).PartCategory == SelectedCategory);
-            if (buttonToSelect1 != null)
-                (buttonToSelect1 as CategoryTabButton).Select();
+            var categoryButton = _categoryButtons.FirstOrDefault(c => (c as CategoryTabButton).PartCategory == SelectedCategory);
+            if (categoryButton != null)
+                (categoryButton as CategoryTabButton).Select();
 
-            var buttonToSelect2 = _subCategoryButtons.FirstOrDefault(c => (c as CategoryTabButton).SubPartCategory == SelectedSubCategory);
-            if (buttonToSelect2 != null)
-                (buttonToSelect2 as CategoryTabButton).Select();
+            var subCategoryButton = _subCategoryButtons.FirstOrDefault(c => (c as CategoryTabButton).SubPartCategory == SelectedSubCategory);
+            if (subCategoryButton != null)
+                (subCategoryButton as CategoryTabButton).Select();
 
             UIHelpers.SetSkew(_topNavbar.gameObject, 0);
 
             UIHelpers.SetSkew(_sideNavbar.gameObject, 0);
 
             // Also deselects non-matching buttons and all navbar tabs.
-            RefreshCatgeoryButtons();
+            RefreshCategoryButtons();
         }
 
         /// <summary>
@@ -214,10 +213,10 @@ namespace SaberFactory.UI.ViewControllers
                 // latest 2.3.1 shows the hint, while 2.3.0 does not.
                 SemanticVersioning.Range range = new SemanticVersioning.Range($">{Plugin.Info.Version}", false);
 
-                if ((range).IsSatisfied(version))
+                if (range.IsSatisfied(version))
                 {
                     _updateButtonActive = true;
-                    _VersionHoverHint = $"Currently installed: {Plugin.Info.Version}\nLatest Version: {version}";
+                    _versionHoverHint = $"Currently installed: {Plugin.Info.Version}\nLatest Version: {version}";
                 }
             }
         }
@@ -251,7 +250,7 @@ namespace SaberFactory.UI.ViewControllers
             else
                 SelectedCategory = button.PartCategory;
 
-            RefreshCatgeoryButtons();
+            RefreshCategoryButtons();
             PartSelectionContainerHost.Refresh(true);
         }
 
@@ -259,7 +258,7 @@ namespace SaberFactory.UI.ViewControllers
         /// Highlights only the buttons matching the stored selection; navbar tabs are deselected
         /// because the part tab is active.
         /// </summary>
-        private void RefreshCatgeoryButtons()
+        private void RefreshCategoryButtons()
         {
             foreach (var subCategoryButton in _subCategoryButtons)
             {
