@@ -115,8 +115,7 @@ namespace SaberFactory.UI.ViewControllers
             if (PropertyName == "_UseColorScheme")
             {
                 _boolContainer.SetActive(true);
-                var boolValue = Material.GetFloat("_UseColorScheme") > 0.5;
-                _backedBoolValue = boolValue;
+                _backedBoolValue = Material.GetFloat("_UseColorScheme") > 0.5;
                 _boolValueCheckbox.ReceiveValue();
                 // Return here so the float branch below doesn't also push the value into the
                 // slider.
@@ -139,8 +138,7 @@ namespace SaberFactory.UI.ViewControllers
             }
             else if (Type == UnityEngine.Rendering.ShaderPropertyType.Range || Type == UnityEngine.Rendering.ShaderPropertyType.Float)
             {
-                var floatVal = Material.GetFloat(PropertyName);
-                _backedFloatValue = floatVal;
+                _backedFloatValue = Material.GetFloat(PropertyName);
                 _floatValueSlider.ReceiveValue();
             }
         }

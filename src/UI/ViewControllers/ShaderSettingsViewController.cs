@@ -273,20 +273,20 @@ namespace SaberFactory.UI.ViewControllers
         private void SetupDropDown(UnityEngine.Transform dropDownParent, float xPos)
         {
             // destroy the text element, that's not used
-            var shaderDropdownTextElement = dropDownParent.GetComponentsInChildren<TextMeshProUGUI>()
+            var dropdownTextElement = dropDownParent.GetComponentsInChildren<TextMeshProUGUI>()
                 .FirstOrDefault(c => c.name == "Label");
-            Extensions.Destroy(shaderDropdownTextElement.gameObject);
+            Extensions.Destroy(dropdownTextElement.gameObject);
 
             // set dropdown width and position
-            var shaderDropdownButton = dropDownParent.Find("Dropdown") as RectTransform;
+            var dropdownButton = dropDownParent.Find("Dropdown") as RectTransform;
             // sizeDelta and anchoredPosition are struct properties, so each is copied, changed and
             // written back.
-            var sizeDelta = shaderDropdownButton.sizeDelta;
+            var sizeDelta = dropdownButton.sizeDelta;
             sizeDelta.x = 50f;
-            shaderDropdownButton.sizeDelta = sizeDelta;
-            var anchoredPosition = shaderDropdownButton.anchoredPosition;
+            dropdownButton.sizeDelta = sizeDelta;
+            var anchoredPosition = dropdownButton.anchoredPosition;
             anchoredPosition.x = xPos;
-            shaderDropdownButton.anchoredPosition = anchoredPosition;
+            dropdownButton.anchoredPosition = anchoredPosition;
         }
 
         public void ShowCustomizationPopup(bool show)
